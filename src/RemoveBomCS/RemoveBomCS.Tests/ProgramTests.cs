@@ -8,32 +8,17 @@ namespace RemoveBom.Tests
 {
     public class ProgramTests
     {
-        static readonly byte[] Bom = { 0xEF, 0xBB, 0xBF };
+        // EF BB BF as Latin-1 chars, so that files are written and read byte for byte
+        const string Bom = "\u00EF\u00BB\u00BF";
 
-        static byte[] WithBom(string text)
-        {
-            byte[] body = Encoding.UTF8.GetBytes(text);
-            byte[] bytes = new byte[Bom.Length + body.Length];
-            Bom.CopyTo(bytes, 0);
-            body.CopyTo(bytes, Bom.Length);
-            return bytes;
-        }
+        static void Write(string path, string bytes) => File.WriteAllText(path, bytes, Encoding.Latin1);
 
-        static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "RemoveBomCS-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
+        static string Read(string path) => Encoding.Latin1.GetString(File.ReadAllBytes(path));
 
         // Runs the built program as a user does: dotnet RemoveBomCS.dll <folder> <patterns>
         static (int code, string output) Run(string dir, string patterns)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardOutput = true,
-                StandardOutputEncoding = Encoding.UTF8,
-            };
+            ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "RemoveBomCS.dll"));
             info.ArgumentList.Add(dir);
             info.ArgumentList.Add(patterns);
@@ -46,22 +31,22 @@ namespace RemoveBom.Tests
         [Fact]
         public void StripsBomFromMatchedFilesInAllSubfoldersAndReportsTheRest()
         {
-            string dir = NewFolder();
+            string dir = Directory.CreateTempSubdirectory("RemoveBomCS").FullName;
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
-            File.WriteAllBytes(Path.Combine(dir, "a.lua"), WithBom("print(1)"));
-            File.WriteAllBytes(Path.Combine(dir, "sub", "b.txt"), WithBom("text"));
-            File.WriteAllText(Path.Combine(dir, "plain.lua"), "no bom");
-            File.WriteAllBytes(Path.Combine(dir, "short.lua"), new byte[] { 0xEF, 0xBB });
-            File.WriteAllBytes(Path.Combine(dir, "other.md"), WithBom("kept"));
+            Write(Path.Combine(dir, "a.lua"), Bom + "print(1)");
+            Write(Path.Combine(dir, "sub", "b.txt"), Bom + "text");
+            Write(Path.Combine(dir, "plain.lua"), "no bom");
+            Write(Path.Combine(dir, "short.lua"), Bom.Substring(0, 2));
+            Write(Path.Combine(dir, "other.md"), Bom + "kept");
 
             // a.lua matches both "*.lua" and "a.*": it counts once, so 4 files are input
             (int code, string output) = Run(dir, "*.lua,*.txt,a.*");
 
-            Assert.Equal("print(1)", File.ReadAllText(Path.Combine(dir, "a.lua"), Encoding.Latin1));
-            Assert.Equal("text", File.ReadAllText(Path.Combine(dir, "sub", "b.txt"), Encoding.Latin1));
-            Assert.Equal("no bom", File.ReadAllText(Path.Combine(dir, "plain.lua")));
-            Assert.Equal(new byte[] { 0xEF, 0xBB }, File.ReadAllBytes(Path.Combine(dir, "short.lua")));
-            Assert.Equal(WithBom("kept"), File.ReadAllBytes(Path.Combine(dir, "other.md")));
+            Assert.Equal("print(1)", Read(Path.Combine(dir, "a.lua")));
+            Assert.Equal("text", Read(Path.Combine(dir, "sub", "b.txt")));
+            Assert.Equal("no bom", Read(Path.Combine(dir, "plain.lua")));
+            Assert.Equal(Bom.Substring(0, 2), Read(Path.Combine(dir, "short.lua")));
+            Assert.Equal(Bom + "kept", Read(Path.Combine(dir, "other.md")));
             Assert.Contains("输入:4个文件", output);
             Assert.Contains("成功去除BOM文件:2个", output);
             Assert.DoesNotContain("去除BOM失败", output);
@@ -72,11 +57,11 @@ namespace RemoveBom.Tests
         [Fact]
         public void ReportsSuccessWhenEveryFileHadBomAndWhenNoFileMatches()
         {
-            string dir = NewFolder();
-            File.WriteAllBytes(Path.Combine(dir, "a.lua"), WithBom("x"));
+            string dir = Directory.CreateTempSubdirectory("RemoveBomCS").FullName;
+            Write(Path.Combine(dir, "a.lua"), Bom + "x");
 
             (int code, string output) = Run(dir, "*.lua");
-            Assert.Equal(new byte[] { (byte)'x' }, File.ReadAllBytes(Path.Combine(dir, "a.lua")));
+            Assert.Equal("x", Read(Path.Combine(dir, "a.lua")));
             Assert.Contains("全部处理成功..", output);
             Assert.Equal(0, code);
 
