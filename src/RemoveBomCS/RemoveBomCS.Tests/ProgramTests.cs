@@ -39,31 +39,36 @@ namespace RemoveBom.Tests
             Write(Path.Combine(dir, "short.lua"), Bom.Substring(0, 2));
             Write(Path.Combine(dir, "other.md"), Bom + "kept");
 
-            // a.lua matches both "*.lua" and "a.*": it counts once, so 4 files are input
-            (int code, string output) = Run(dir, "*.lua,*.txt,a.*");
+            (int code, string output) = Run(dir, "*.lua,*.txt");
 
             Assert.Equal("print(1)", Read(Path.Combine(dir, "a.lua")));
             Assert.Equal("text", Read(Path.Combine(dir, "sub", "b.txt")));
             Assert.Equal("no bom", Read(Path.Combine(dir, "plain.lua")));
             Assert.Equal(Bom.Substring(0, 2), Read(Path.Combine(dir, "short.lua")));
             Assert.Equal(Bom + "kept", Read(Path.Combine(dir, "other.md")));
-            Assert.Contains("输入:4个文件", output);
-            Assert.Contains("成功去除BOM文件:2个", output);
-            Assert.DoesNotContain("去除BOM失败", output);
-            Assert.Equal(255, code);
+            Assert.Contains("全部处理成功..", output);
+            Assert.Equal(0, code);
             Directory.Delete(dir, true);
         }
 
         [Fact]
-        public void ReportsSuccessWhenEveryFileHadBomAndWhenNoFileMatches()
+        public void ReportsFileThatCannotBeOpenedAndWhenNoFileMatches()
         {
             string dir = Directory.CreateTempSubdirectory("RemoveBomCS").FullName;
+            string locked = Path.Combine(dir, "locked.lua");
             Write(Path.Combine(dir, "a.lua"), Bom + "x");
+            Write(locked, Bom + "y");
 
-            (int code, string output) = Run(dir, "*.lua");
+            (int code, string output) = (0, "");
+            // a.lua matches both patterns and counts once; locked.lua is held open so it cannot be read
+            using (new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+                (code, output) = Run(dir, "*.lua,a.*");
             Assert.Equal("x", Read(Path.Combine(dir, "a.lua")));
-            Assert.Contains("全部处理成功..", output);
-            Assert.Equal(0, code);
+            Assert.Equal(Bom + "y", Read(locked));
+            Assert.Contains("输入:2个文件", output);
+            Assert.Contains("成功去除BOM文件:1个", output);
+            Assert.Contains("去除BOM失败：" + locked, output);
+            Assert.Equal(255, code);
 
             (code, output) = Run(dir, "*.txt");
             Assert.Contains("没有处理任何文件！", output);

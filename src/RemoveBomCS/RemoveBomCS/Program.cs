@@ -11,7 +11,16 @@ namespace RemoveBom
         /// <returns>-1：失败，1：成功去除，0：无BOM头</returns>
         public static int RemoveBom(string filename)
         {
-            FileStream fileStream = File.OpenRead(filename);
+            FileStream fileStream;
+            try
+            {
+                fileStream = File.OpenRead(filename);
+            }
+            catch (Exception e)
+            {
+                Console.Write("去BOM头异常:" + e);
+                return -1;
+            }
 
             if (fileStream.Length < 3)
             {
@@ -90,7 +99,7 @@ namespace RemoveBom
                 }
                 
             }
-            if(successCount == hashSet.Count)
+            if(failList.Count == 0)
             {
                 Console.WriteLine("全部处理成功..");
                 return 0;
