@@ -29,7 +29,7 @@ namespace RemoveBom.Tests
         }
 
         [Fact]
-        public void StripsBomFromMatchedFilesInAllSubfoldersAndReportsTheRest()
+        public void StripsBomFromMatchedFilesInAllSubfoldersAndLeavesTheRest()
         {
             string dir = Directory.CreateTempSubdirectory("RemoveBomCS").FullName;
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
