@@ -66,7 +66,7 @@ namespace RemoveBom
 
             Console.WriteLine(args[0] , args[1]);
 
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> matchedFiles = new HashSet<string>();
             string[] extensions = args[1].Split(',');
 
             for (int i = 0; i < extensions.Length; i++)
@@ -74,11 +74,11 @@ namespace RemoveBom
                 string[] files = Directory.GetFiles(args[0], extensions[i], SearchOption.AllDirectories);
                 foreach (string file in files)
                 {
-                    hashSet.Add(file);
+                    matchedFiles.Add(file);
                 }
             }
 
-            if(hashSet.Count == 0)
+            if(matchedFiles.Count == 0)
             {
                 Console.WriteLine("没有处理任何文件！");
                 return 0;
@@ -86,7 +86,7 @@ namespace RemoveBom
 
             List<string> failList = new List<string>();
             uint successCount = 0;
-            foreach (string file in hashSet)
+            foreach (string file in matchedFiles)
             {
                 int ret = RemoveBom(file);
                 if(ret == 1)
@@ -105,7 +105,7 @@ namespace RemoveBom
                 return 0;
             }
 
-            Console.WriteLine("输入:" + hashSet.Count + "个文件");
+            Console.WriteLine("输入:" + matchedFiles.Count + "个文件");
             Console.WriteLine("成功去除BOM文件:" + successCount + "个");
             for (int i = 0; i < failList.Count; i++)
             {
